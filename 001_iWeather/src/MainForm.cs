@@ -124,8 +124,8 @@ namespace iWeather
 		{
 			Process process = new Process();
 			// All files are resolved relative to the folder holding the running assembly.
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			process.StartInfo.FileName = path + "\\Settings.exe";
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			process.StartInfo.FileName = path + "/Settings.exe";
 			process.Start();
 		}
 		
@@ -368,7 +368,7 @@ namespace iWeather
 		{
 			//Main 5.308.416 für 100%
 			Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser;
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			rk = rk.OpenSubKey(@"ControlPanel\Backlight");
 			if (rk != null)
 			{
@@ -378,14 +378,14 @@ namespace iWeather
 				// GetBatteryFuel.
 				if (path1 == "1") 
 				{
-					Battery.Image = new Bitmap(path + "\\gfx\\batteryCharge.png");
+					Battery.Image = new Bitmap(path + "/gfx/batteryCharge.png");
 					BattIns.Visible = false;
 					Battery.Refresh();
 				}
 				if (path1 == "0")
 				{
-					Battery.Image = new Bitmap(path + "\\gfx\\batteryBG.png");
-					BattIns.Image = new Bitmap(path + "\\gfx\\batteryInside.png");
+					Battery.Image = new Bitmap(path + "/gfx/batteryBG.png");
+					BattIns.Image = new Bitmap(path + "/gfx/batteryInside.png");
 					BattIns.Visible = true;
 					GetBatteryFuel();
 				}
@@ -412,7 +412,7 @@ namespace iWeather
 		private void GetSignal()
 		{
 			Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine;
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			rk = rk.OpenSubKey(@"SYSTEM\State\Phone");
 			if (rk != null)
 			{
@@ -420,12 +420,12 @@ namespace iWeather
 				rk.Close();
 				int Value = Int32.Parse(Value2);
 				// Signal strength maps to six icons: 0, 1–20, 21–40, 41–60, 61–80, and above 80.
-				if (Value == 0) Signal.Image = new Bitmap(path + "\\gfx\\signal0.png");
-				if (Value > 0 && Value < 21) Signal.Image = new Bitmap(path + "\\gfx\\signal1.png");
-				if (Value > 20 && Value < 41) Signal.Image = new Bitmap(path + "\\gfx\\signal2.png");
-				if (Value > 40 && Value < 61) Signal.Image = new Bitmap(path + "\\gfx\\signal3.png");
-				if (Value > 60 && Value < 81) Signal.Image = new Bitmap(path + "\\gfx\\signal4.png");
-				if (Value > 80) Signal.Image = new Bitmap(path + "\\gfx\\signal5.png");
+				if (Value == 0) Signal.Image = new Bitmap(path + "/gfx/signal0.png");
+				if (Value > 0 && Value < 21) Signal.Image = new Bitmap(path + "/gfx/signal1.png");
+				if (Value > 20 && Value < 41) Signal.Image = new Bitmap(path + "/gfx/signal2.png");
+				if (Value > 40 && Value < 61) Signal.Image = new Bitmap(path + "/gfx/signal3.png");
+				if (Value > 60 && Value < 81) Signal.Image = new Bitmap(path + "/gfx/signal4.png");
+				if (Value > 80) Signal.Image = new Bitmap(path + "/gfx/signal5.png");
 				Signal.Refresh();
 			}
 		}
@@ -459,8 +459,8 @@ namespace iWeather
 
 		private void ReadLoc ()
 		{
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			XmlTextReader r = new XmlTextReader(path + "\\" + "city.xml");
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			XmlTextReader r = new XmlTextReader(path + "/" + "city.xml");
 			while(r.Read())
 			{
 				if(r.Name == "city")
@@ -474,8 +474,8 @@ namespace iWeather
 
 		private void ReadCache()
 		{
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
-			XmlTextReader r = new XmlTextReader(path + "\\" + "cache.xml");
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+			XmlTextReader r = new XmlTextReader(path + "/" + "cache.xml");
 			while(r.Read())
 			{
 				// Only an element named "cache" carries data. If several appear, the last one read
@@ -517,11 +517,11 @@ namespace iWeather
 
 		private void WriteCache()
 		{
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			// The whole file is replaced on every write. It holds a single cache element with
 			// every value as an attribute.
-			System.IO.File.Delete(path+"\\"+"cache.xml");
-			XmlTextWriter w = new XmlTextWriter(path + "\\" + "cache.xml", System.Text.Encoding.UTF8);
+			System.IO.File.Delete(path+"/"+"cache.xml");
+			XmlTextWriter w = new XmlTextWriter(path + "/" + "cache.xml", System.Text.Encoding.UTF8);
 			w.Formatting = Formatting.Indented;
 			w.WriteStartDocument(false);
 			w.WriteStartElement("cache");
@@ -559,13 +559,13 @@ namespace iWeather
 
 		private void LadePNG()
 		{
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			// A new back buffer matching the client area is made on every load, replacing the
 			// previous one.
 			backBuffer = new Bitmap(this.ClientSize.Width, this.ClientSize.Height , System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			IImagingFactory fact = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
-			fact.CreateImageFromFile(path + "\\gfx\\yahoo.png", out yahooPic);
-			fact.CreateImageFromFile(path + "\\gfx\\info.png", out infoPic);
+			IImagingFactory fact = new ImagingFactory();
+			fact.CreateImageFromFile(path + "/gfx/yahoo.png", out yahooPic);
+			fact.CreateImageFromFile(path + "/gfx/info.png", out infoPic);
 			int Day1 = DateTime.Compare(lTime, lSunrise);
 			int Day2 = DateTime.Compare(lTime, lSunset);
 			
@@ -575,19 +575,19 @@ namespace iWeather
 			{
 				// The icon file name is the weather code plus "n" for night or "d" for day. Small
 				// forecast icons use the code plus "s".
-				fact.CreateImageFromFile(path + "\\gfx\\icons\\bigNight\\" + wCode + "n.png", out imagingImage);
-				fact.CreateImageFromFile(path + "\\gfx\\BG_night.png", out imagingResource);
+				fact.CreateImageFromFile(path + "/gfx/icons/bigNight/" + wCode + "n.png", out imagingImage);
+				fact.CreateImageFromFile(path + "/gfx/BG_night.png", out imagingResource);
 			} 
 			else 
 			{
-				fact.CreateImageFromFile(path + "\\gfx\\icons\\bigDay\\" + wCode + "d.png", out imagingImage);
-				fact.CreateImageFromFile(path + "\\gfx\\BG_day.png", out imagingResource);
+				fact.CreateImageFromFile(path + "/gfx/icons/bigDay/" + wCode + "d.png", out imagingImage);
+				fact.CreateImageFromFile(path + "/gfx/BG_day.png", out imagingResource);
 			}
 
-			fact.CreateImageFromFile(path + "\\gfx\\icons\\small\\" + wCode1 + "s.png", out wPic1);
-			fact.CreateImageFromFile(path + "\\gfx\\icons\\small\\" + wCode2 + "s.png", out wPic2);
-			fact.CreateImageFromFile(path + "\\gfx\\icons\\small\\" + wCode3 + "s.png", out wPic3);
-			fact.CreateImageFromFile(path + "\\gfx\\icons\\small\\" + wCode4 + "s.png", out wPic4);
+			fact.CreateImageFromFile(path + "/gfx/icons/small/" + wCode1 + "s.png", out wPic1);
+			fact.CreateImageFromFile(path + "/gfx/icons/small/" + wCode2 + "s.png", out wPic2);
+			fact.CreateImageFromFile(path + "/gfx/icons/small/" + wCode3 + "s.png", out wPic3);
+			fact.CreateImageFromFile(path + "/gfx/icons/small/" + wCode4 + "s.png", out wPic4);
 		}
 
 		protected override void Dispose( bool disposing )

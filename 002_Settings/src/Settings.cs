@@ -51,12 +51,12 @@ namespace Settings
      {      
       InitializeComponent();
       // All images and files are resolved relative to the folder holding this executable.
-      string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+      string FPath = (Assembly.GetExecutingAssembly().Location);
       FPath = Path.GetDirectoryName(FPath);
-      BGImage.Image = new Bitmap(FPath + "\\gfx\\searchbox.png");
-      Clear.Image = new Bitmap(FPath + "\\gfx\\x.png");
-      Done.Image = new Bitmap(FPath + "\\gfx\\done.png");
-      Banner.Image = new Bitmap(FPath + "\\gfx\\banner.png");
+      BGImage.Image = new Bitmap(FPath + "/gfx/searchbox.png");
+      Clear.Image = new Bitmap(FPath + "/gfx/x.png");
+      Done.Image = new Bitmap(FPath + "/gfx/done.png");
+      Banner.Image = new Bitmap(FPath + "/gfx/banner.png");
       BGImage.Paint += new PaintEventHandler(BGImage_Paint); 
       textBox1.KeyUp += new KeyEventHandler(textBox1_KeyUp);
       GetTime();
@@ -64,7 +64,7 @@ namespace Settings
       GetSignal();
       GetBattery();
       // The image starts as Celsius to match the initial Unit of "c".
-      Degree.Image = new Bitmap(FPath + "\\gfx\\celsius.png");
+      Degree.Image = new Bitmap(FPath + "/gfx/celsius.png");
       Unit = "c";
      }
      
@@ -165,10 +165,10 @@ namespace Settings
 
      private void WriteXML()
      {
-      string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+      string FPath = (Assembly.GetExecutingAssembly().Location);
       FPath = Path.GetDirectoryName(FPath);
       // Produces a single element of the form <city locid="..." unit="c"/> next to the executable.
-      XmlTextWriter writer = new XmlTextWriter(FPath + "\\city.xml", System.Text.Encoding.UTF8);
+      XmlTextWriter writer = new XmlTextWriter(FPath + "/city.xml", System.Text.Encoding.UTF8);
       writer.Formatting = Formatting.Indented;
       writer.WriteStartDocument(false);
       writer.WriteStartElement("city");
@@ -182,9 +182,9 @@ namespace Settings
     private void OpeniWeather()
     {
       Process OpenApp = new Process();
-      string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+      string FPath = (Assembly.GetExecutingAssembly().Location);
       FPath = Path.GetDirectoryName(FPath);
-      OpenApp.StartInfo.FileName = FPath + "\\iWeather.exe";
+      OpenApp.StartInfo.FileName = FPath + "/iWeather.exe";
       OpenApp.Start();
     }
 
@@ -205,7 +205,7 @@ namespace Settings
       {
        RegistryKey HKCU = Registry.CurrentUser;
        string Charging;
-       string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+       string FPath = (Assembly.GetExecutingAssembly().Location);
        FPath = Path.GetDirectoryName(FPath);
        HKCU = HKCU.OpenSubKey("ControlPanel\\Backlight");
        if (HKCU != null)
@@ -214,14 +214,14 @@ namespace Settings
 	 // Only "1" and "0" are handled. Any other value leaves the battery images as they were.
 	 if (Charging == "1")
 	 {
-	  Battery.Image = new Bitmap(FPath + "\\gfx\\batteryCharge.png");
+	  Battery.Image = new Bitmap(FPath + "/gfx/batteryCharge.png");
 	  BattIns.Visible = false;
 	  Battery.Refresh();
 	 }
 	 if (Charging == "0")
 	 {
-	  Battery.Image = new Bitmap(FPath + "\\gfx\\batteryBG.png");   
-	  BattIns.Image = new Bitmap(FPath + "\\gfx\\batteryInside.png");
+	  Battery.Image = new Bitmap(FPath + "/gfx/batteryBG.png");   
+	  BattIns.Image = new Bitmap(FPath + "/gfx/batteryInside.png");
 	  BattIns.Visible = true;
 	  GetBatteryFuel();
 	 }
@@ -250,7 +250,7 @@ namespace Settings
       RegistryKey HKLM = Registry.LocalMachine;
       string Signal;
       int Signal3;
-      string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+      string FPath = (Assembly.GetExecutingAssembly().Location);
       FPath = Path.GetDirectoryName(FPath);
       HKLM = HKLM.OpenSubKey("SYSTEM\\State\\Phone");
       if (HKLM != null)
@@ -260,12 +260,12 @@ namespace Settings
         Signal3 = Int32.Parse(Signal);
 	// Ranges are 0, 1-20, 21-40, 41-60, 61-80 and above 80. A negative reading matches none and
 	// keeps the previous image.
-	if (Signal3 == 0) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal0.png");
-	if (Signal3 > 0 && Signal3 < 21) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal1.png");
-	if (Signal3 > 20 && Signal3 < 41) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal2.png");
-	if (Signal3 > 40 && Signal3 < 61) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal3.png");
-	if (Signal3 > 60 && Signal3 < 81) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal4.png");
-	if (Signal3 > 80) this.Signal.Image = new Bitmap(FPath + "\\gfx\\signal5.png");
+	if (Signal3 == 0) this.Signal.Image = new Bitmap(FPath + "/gfx/signal0.png");
+	if (Signal3 > 0 && Signal3 < 21) this.Signal.Image = new Bitmap(FPath + "/gfx/signal1.png");
+	if (Signal3 > 20 && Signal3 < 41) this.Signal.Image = new Bitmap(FPath + "/gfx/signal2.png");
+	if (Signal3 > 40 && Signal3 < 61) this.Signal.Image = new Bitmap(FPath + "/gfx/signal3.png");
+	if (Signal3 > 60 && Signal3 < 81) this.Signal.Image = new Bitmap(FPath + "/gfx/signal4.png");
+	if (Signal3 > 80) this.Signal.Image = new Bitmap(FPath + "/gfx/signal5.png");
 	this.Signal.Refresh();
       }
     }
@@ -306,18 +306,18 @@ namespace Settings
 
       private void Degree_Click(object sender, EventArgs e)
       {
-       string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+       string FPath = (Assembly.GetExecutingAssembly().Location);
        FPath = Path.GetDirectoryName(FPath);
        // Unit only ever holds "c" or "f". Any value other than "c" switches back to Celsius.
        if (Unit == "c")
        {
-	Degree.Image = new Bitmap(FPath + "\\gfx\\fahrenheit.png");
+	Degree.Image = new Bitmap(FPath + "/gfx/fahrenheit.png");
 	Degree.Refresh();
 	Unit = "f";
        }
        else
        {
-	Degree.Image = new Bitmap(FPath + "\\gfx\\celsius.png");
+	Degree.Image = new Bitmap(FPath + "/gfx/celsius.png");
 	Degree.Refresh();
 	Unit = "c";
        } 
@@ -325,7 +325,7 @@ namespace Settings
 
       private void Done_Click(object sender, EventArgs e)
       {
-	string FPath = (Assembly.GetExecutingAssembly().GetName().CodeBase);
+	string FPath = (Assembly.GetExecutingAssembly().Location);
         FPath = Path.GetDirectoryName(FPath);
 	// With an empty box the stored settings and cache are left untouched and the main app is just
 	// reopened.
@@ -341,7 +341,7 @@ namespace Settings
 	  // The settings are written and the cache deleted before the main app starts, so it reads the
 	  // new choice.
 	  WriteXML();
-	  File.Delete(FPath + "\\cache.xml");
+	  File.Delete(FPath + "/cache.xml");
 	  OpeniWeather();
 	  // Timers are stopped before closing so no tick touches the form after it is gone.
 	  tmrMin.Enabled = false;

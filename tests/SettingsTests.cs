@@ -1,0 +1,53 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+using static Tests.Forms;
+
+namespace Tests
+{
+  public class SettingsTests
+  {
+    [Fact]
+    public void ClearTapEmptiesTheBox()
+    {
+      global::Settings.Settings form = new global::Settings.Settings();
+      ((TextBox)Get(form, "textBox1")).Text = "GMXX";
+      Call(form, "pictureBox1_Click", null, EventArgs.Empty);
+      Assert.Equal("", Text(form, "textBox1"));
+    }
+
+    [Fact]
+    public void UnitTapSwitchesBetweenCelsiusAndFahrenheit()
+    {
+      global::Settings.Settings form = new global::Settings.Settings();
+      Call(form, "Degree_Click", null, EventArgs.Empty);
+      Assert.Equal("f", Get(form, "Unit"));
+      Assert.True(Shows(form, "fahrenheit"));
+      Call(form, "Degree_Click", null, EventArgs.Empty);
+      Assert.Equal("c", Get(form, "Unit"));
+      Assert.True(Shows(form, "celsius"));
+    }
+
+    [Fact]
+    public void DoneWithAnEmptyBoxWritesNoCityFileAndReopensTheWeatherScreen()
+    {
+      File.Delete(Path.Combine(Dir, "city.xml"));
+      global::Settings.Settings form = new global::Settings.Settings();
+      Call(form, "Done_Click", null, EventArgs.Empty);
+      var weather = Started("iWeather.exe");
+      Stop(weather);
+      Assert.False(File.Exists(Path.Combine(Dir, "city.xml")));
+      Assert.NotEmpty(weather);
+    }
+
+    static bool Shows(global::Settings.Settings form, string art)
+    {
+      using (Bitmap image = new Bitmap(Path.Combine(Dir, "gfx/" + art + ".png")))
+      {
+        return image.GetPixel(0, 0) == ((Bitmap)((PictureBox)Get(form, "Degree")).Image).GetPixel(0, 0);
+      }
+    }
+  }
+}
