@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using Xunit;
 using static Tests.Forms;
 
@@ -40,6 +41,42 @@ namespace Tests
       Stop(weather);
       Assert.False(File.Exists(Path.Combine(Dir, "city.xml")));
       Assert.NotEmpty(weather);
+    }
+
+    [Fact]
+    public void LookupOnTheEighthCharacterShowsTheCityOrAnError()
+    {
+      global::Settings.Settings form = new global::Settings.Settings();
+      Type(form, "GMXX000");
+      Assert.Equal("", Text(form, "City"));
+      Type(form, "GMXX0007");
+      Assert.Equal("Berlin", Text(form, "City"));
+      Type(form, "XXXX0000");
+      Assert.Equal("ERROR! Try again!", Text(form, "City"));
+    }
+
+    [Fact]
+    public void DoneWithALookedUpIdWritesItAndTheUnitDropsTheCacheAndReopensTheWeatherScreen()
+    {
+      WriteCache();
+      global::Settings.Settings form = new global::Settings.Settings();
+      Type(form, "UKXX0085");
+      Call(form, "Degree_Click", null, EventArgs.Empty);
+      Call(form, "Done_Click", null, EventArgs.Empty);
+      var weather = Started("iWeather.exe");
+      Stop(weather);
+      XmlDocument city = new XmlDocument();
+      city.Load(Path.Combine(Dir, "city.xml"));
+      Assert.Equal("UKXX0085", city.DocumentElement.GetAttribute("locid"));
+      Assert.Equal("f", city.DocumentElement.GetAttribute("unit"));
+      Assert.False(File.Exists(Path.Combine(Dir, "cache.xml")));
+      Assert.NotEmpty(weather);
+    }
+
+    static void Type(global::Settings.Settings form, string text)
+    {
+      ((TextBox)Get(form, "textBox1")).Text = text;
+      Call(form, "textBox1_KeyUp", null, new KeyEventArgs(Keys.None));
     }
 
     static bool Shows(global::Settings.Settings form, string art)

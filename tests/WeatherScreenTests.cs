@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using iWeather;
@@ -25,6 +26,49 @@ namespace Tests
       Assert.Equal("-10°", Text(form, "Low4"));
       Assert.Equal("DAY4", Text(form, "Day4"));
       Assert.Equal("Updated 01.02.03 04:05", Text(form, "Updated"));
+    }
+
+    [Fact]
+    public void StartsWithoutACacheFromTheFeed()
+    {
+      WriteCity("GMXX0007", "c");
+      DeleteCache();
+      MainForm form = new MainForm();
+      Assert.Equal("Berlin", Text(form, "City"));
+      Assert.Equal("3", Text(form, "TempNow"));
+      Assert.Equal("H: 4°", Text(form, "High0"));
+      Assert.Equal("L: 0°", Text(form, "Low0"));
+      string[] highs = { "5°", "6°", "7°", "8°" };
+      string[] lows = { "1°", "2°", "-1°", "-2°" };
+      for (int i = 1; i <= 4; i++)
+      {
+        Assert.Equal(highs[i - 1], Text(form, "High" + i));
+        Assert.Equal(lows[i - 1], Text(form, "Low" + i));
+        Assert.Equal(DateTime.Today.AddDays(i).ToString("dddd", CultureInfo.InvariantCulture).ToUpper(), Text(form, "Day" + i));
+      }
+      Assert.StartsWith("Updated ", Text(form, "Updated"));
+    }
+
+    [Fact]
+    public void RefreshTapFetchesAgain()
+    {
+      WriteCity("GMXX0007", "c");
+      WriteCache();
+      MainForm form = new MainForm();
+      Tap(form, 100, 50);
+      Assert.Equal("Berlin", Text(form, "City"));
+      Assert.Equal("3", Text(form, "TempNow"));
+    }
+
+    [Fact]
+    public void FahrenheitUnitBringsTemperaturesInFahrenheit()
+    {
+      WriteCity("GMXX0007", "f");
+      DeleteCache();
+      MainForm form = new MainForm();
+      Assert.Equal("37", Text(form, "TempNow"));
+      Assert.Equal("H: 39°", Text(form, "High0"));
+      Assert.Equal("L: 32°", Text(form, "Low0"));
     }
 
     [Fact]
