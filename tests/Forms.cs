@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -38,6 +39,20 @@ namespace Tests
         + " h0=\"H: 1°\" h1=\"2°\" h2=\"3°\" h3=\"4°\" h4=\"5°\" l0=\"L: -6°\" l1=\"-7°\" l2=\"-8°\" l3=\"-9°\" l4=\"-10°\""
         + " wcode1=\"28\" wcode2=\"30\" wcode3=\"32\" wcode4=\"3200\" day1=\"DAY1\" day2=\"DAY2\" day3=\"DAY3\" day4=\"DAY4\""
         + " updated=\"Updated 01.02.03 04:05\" sunset=\"3:53 pm\" sunrise=\"8:12 am\" time=\"2026-12-13T14:05:00\" />");
+    }
+
+    /// <summary>Which of the artwork files the picture box shows.</summary>
+    public static string Shown(object form, string box, params string[] art)
+    {
+      Color shown = ((Bitmap)((PictureBox)Get(form, box)).Image).GetPixel(0, 0);
+      foreach (string name in art)
+      {
+        using (Bitmap image = new Bitmap(Path.Combine(Dir, "gfx/" + name + ".png")))
+        {
+          if (image.GetPixel(0, 0) == shown) return name;
+        }
+      }
+      return "none";
     }
 
     public static void DeleteCache() { File.Delete(Path.Combine(Dir, "cache.xml")); }

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
@@ -25,10 +24,10 @@ namespace Tests
       global::Settings.Settings form = new global::Settings.Settings();
       Call(form, "Degree_Click", null, EventArgs.Empty);
       Assert.Equal("f", Get(form, "Unit"));
-      Assert.True(Shows(form, "fahrenheit"));
+      Assert.Equal("fahrenheit", Shown(form, "Degree", "celsius", "fahrenheit"));
       Call(form, "Degree_Click", null, EventArgs.Empty);
       Assert.Equal("c", Get(form, "Unit"));
-      Assert.True(Shows(form, "celsius"));
+      Assert.Equal("celsius", Shown(form, "Degree", "celsius", "fahrenheit"));
     }
 
     [Fact]
@@ -77,14 +76,6 @@ namespace Tests
     {
       ((TextBox)Get(form, "textBox1")).Text = text;
       Call(form, "textBox1_KeyUp", null, new KeyEventArgs(Keys.None));
-    }
-
-    static bool Shows(global::Settings.Settings form, string art)
-    {
-      using (Bitmap image = new Bitmap(Path.Combine(Dir, "gfx/" + art + ".png")))
-      {
-        return image.GetPixel(0, 0) == ((Bitmap)((PictureBox)Get(form, "Degree")).Image).GetPixel(0, 0);
-      }
     }
   }
 }
