@@ -7,7 +7,7 @@ set -eu
 cd "$(dirname "$0")"
 
 # The programs reach the weather feed stand-in as their proxy, on this machine; a program that the
-# other one starts inherits the setting.
+# other one starts inherits the setting. The builds go without it, so that NuGet is reached directly.
 FEED_PORT=${FEED_PORT:-8351}
 export http_proxy=http://127.0.0.1:$FEED_PORT
 # The phone's status values are kept in Mono's registry files, LocalMachine's in bin/registry.
@@ -25,14 +25,14 @@ start_feed() {
 
 case "${1:-}" in
   test)
-    dotnet build iWeather.slnx
+    http_proxy= dotnet build iWeather.slnx
     start_feed
     trap 'kill $feed 2>/dev/null' EXIT
     cd tests/bin
     export MONO_REGISTRY_PATH=$PWD/registry
     xvfb-run -a mono xunit.console.exe Tests.dll -noshadow -parallel none ;;
   iWeather|Settings)
-    dotnet build -v q -nologo iWeather.slnx
+    http_proxy= dotnet build -v q -nologo iWeather.slnx
     start_feed
     mono bin/PhoneState.exe Mobilnet 50 0 2654208
     cd bin
