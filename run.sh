@@ -27,7 +27,7 @@ case "${1:-}" in
   test)
     http_proxy= dotnet build iWeather.slnx
     start_feed
-    trap 'kill $feed 2>/dev/null' EXIT
+    trap 'kill $feed 2>/dev/null || true' EXIT
     cd tests/bin
     export MONO_REGISTRY_PATH=$PWD/registry
     xvfb-run -a mono xunit.console.exe Tests.dll -noshadow -parallel none ;;
