@@ -72,6 +72,21 @@ namespace Tests
       Assert.NotEmpty(weather);
     }
 
+    [Fact]
+    public void DoneWithAShortenedOrNotFoundIdKeepsTheSavedCity()
+    {
+      foreach (string id in new[] { "UKXX00", "XXXX0000" })
+      {
+        WriteCity("USNY0996", "c");
+        global::Settings.Settings form = new global::Settings.Settings();
+        Type(form, "UKXX0085");
+        Type(form, id);
+        Call(form, "Done_Click", null, EventArgs.Empty);
+        Stop(Started("iWeather.exe"));
+        Assert.Contains("USNY0996", File.ReadAllText(Path.Combine(Dir, "city.xml")));
+      }
+    }
+
     static void Type(global::Settings.Settings form, string text)
     {
       ((TextBox)Get(form, "textBox1")).Text = text;

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -38,6 +39,10 @@ namespace Tests
         Tick(form);
         Assert.Equal("signal" + icons[i], Shown(form, "Signal", "signal0", "signal1", "signal2", "signal3", "signal4", "signal5"));
       }
+      // The icon that a tick replaces is released.
+      Image replaced = ((PictureBox)Get(form, "Signal")).Image;
+      Tick(form);
+      Assert.Throws<ArgumentException>(() => replaced.Width);
     }
 
     [Theory, MemberData(nameof(Programs))]
@@ -55,9 +60,13 @@ namespace Tests
       Assert.Equal("batteryBG", Shown(form, "Battery", "batteryCharge", "batteryBG"));
       Assert.True(fill.Visible);
       Assert.Equal(7, fill.Width);
+      Image battery = ((PictureBox)Get(form, "Battery")).Image;
+      Image inside = fill.Image;
       Phone("Testnet", 50, 0, 5308416);
       Tick(form);
       Assert.Equal(15, fill.Width);
+      Assert.Throws<ArgumentException>(() => battery.Width);
+      Assert.Throws<ArgumentException>(() => inside.Width);
       form.Close();
     }
 

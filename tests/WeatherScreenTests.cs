@@ -58,6 +58,11 @@ namespace Tests
       Tap(form, 100, 50);
       Assert.Equal("Berlin", Text(form, "City"));
       Assert.Equal("3", Text(form, "TempNow"));
+      // An ID the feed does not know leaves the cached forecast on the screen.
+      WriteCity("XXXX0000", "c");
+      form = new MainForm();
+      Tap(form, 100, 50);
+      Assert.Equal("Cachetown", Text(form, "City"));
     }
 
     [Fact]

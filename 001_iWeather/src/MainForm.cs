@@ -114,9 +114,17 @@ namespace iWeather
 			}
 			if (refresh.Contains(e.X,e.Y))
 			{
-				GetWetter();
-				LadePNG();
-				BGImage.Refresh();
+				// Offline, or when the feed lacks a node, the last forecast stays on the screen
+				// with its old Updated time.
+				try
+				{
+					GetWetter();
+					LadePNG();
+					BGImage.Refresh();
+				}
+				catch (System.Exception)
+				{
+				}
 			}
 		}
 
@@ -226,10 +234,11 @@ namespace iWeather
 			// relative to the PictureBox.
 			bounds.X -= target.Location.X;
 			bounds.Y -= target.Location.Y;
+			System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(label.ForeColor);
 
 			if (label.TextAlign == System.Drawing.ContentAlignment.TopLeft)
 			{
-				grx.DrawString(label.Text, label.Font, new System.Drawing.SolidBrush(label.ForeColor), bounds);
+				grx.DrawString(label.Text, label.Font, brush, bounds);
 			} 
 			else if (label.TextAlign == System.Drawing.ContentAlignment.TopCenter) 
 			{
@@ -241,7 +250,7 @@ namespace iWeather
 					bounds.Top,
 					(int)size.Width,
 					(int)size.Height);
-				grx.DrawString(label.Text, label.Font, new System.Drawing.SolidBrush(label.ForeColor), stringBounds);
+				grx.DrawString(label.Text, label.Font, brush, stringBounds);
 			} 
 			else if (label.TextAlign == System.Drawing.ContentAlignment.TopRight) 
 			{
@@ -253,8 +262,9 @@ namespace iWeather
 					bounds.Top,
 					(int)size.Width,
 					(int)size.Height);
-				grx.DrawString(label.Text, label.Font, new System.Drawing.SolidBrush(label.ForeColor), stringBounds);
+				grx.DrawString(label.Text, label.Font, brush, stringBounds);
 			}
+			brush.Dispose();
 		}
 
 		private void Battery_Click(object sender, System.EventArgs e)
@@ -376,6 +386,8 @@ namespace iWeather
 				// A value of "1" means external power, so the charging icon is shown and the fill
 				// bar is hidden. A value of "0" shows the empty battery with a fill bar sized by
 				// GetBatteryFuel.
+				Image oldBattery = Battery.Image;
+				Image oldInside = BattIns.Image;
 				if (path1 == "1") 
 				{
 					Battery.Image = new Bitmap(path + "/gfx/batteryCharge.png");
@@ -389,6 +401,9 @@ namespace iWeather
 					BattIns.Visible = true;
 					GetBatteryFuel();
 				}
+				// The images replaced on this tick are released.
+				if (oldBattery != null && oldBattery != Battery.Image) oldBattery.Dispose();
+				if (oldInside != null && oldInside != BattIns.Image) oldInside.Dispose();
 			}
 			if (rk != null) rk.Close();
 		}
@@ -420,12 +435,14 @@ namespace iWeather
 				rk.Close();
 				int Value = Int32.Parse(Value2);
 				// Signal strength maps to six icons: 0, 1–20, 21–40, 41–60, 61–80, and above 80.
+				Image oldSignal = Signal.Image;
 				if (Value == 0) Signal.Image = new Bitmap(path + "/gfx/signal0.png");
 				if (Value > 0 && Value < 21) Signal.Image = new Bitmap(path + "/gfx/signal1.png");
 				if (Value > 20 && Value < 41) Signal.Image = new Bitmap(path + "/gfx/signal2.png");
 				if (Value > 40 && Value < 61) Signal.Image = new Bitmap(path + "/gfx/signal3.png");
 				if (Value > 60 && Value < 81) Signal.Image = new Bitmap(path + "/gfx/signal4.png");
 				if (Value > 80) Signal.Image = new Bitmap(path + "/gfx/signal5.png");
+				if (oldSignal != null && oldSignal != Signal.Image) oldSignal.Dispose();
 				Signal.Refresh();
 			}
 		}
@@ -476,43 +493,51 @@ namespace iWeather
 		{
 			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			XmlTextReader r = new XmlTextReader(path + "/" + "cache.xml");
-			while(r.Read())
+			// The reader is closed even when a missing attribute throws, so WriteCache can replace
+			// the file.
+			try
 			{
-				// Only an element named "cache" carries data. If several appear, the last one read
-				// wins.
-				if(r.Name == "cache")
+				while(r.Read())
 				{
-					City.Text = r.GetAttribute("city").ToString();
-					TempNow.Text = r.GetAttribute("tempnow").ToString();
-					wCode = r.GetAttribute("wcode").ToString();
-					High0.Text = r.GetAttribute("h0").ToString();
-					High1.Text = r.GetAttribute("h1").ToString();
-					High2.Text = r.GetAttribute("h2").ToString();
-					High3.Text = r.GetAttribute("h3").ToString();
-					High4.Text = r.GetAttribute("h4").ToString();
-					Low0.Text = r.GetAttribute("l0").ToString();
-					Low1.Text = r.GetAttribute("l1").ToString();
-					Low2.Text = r.GetAttribute("l2").ToString();
-					Low3.Text = r.GetAttribute("l3").ToString();
-					Low4.Text = r.GetAttribute("l4").ToString();
-					wCode1 = r.GetAttribute("wcode1").ToString();
-					wCode2 = r.GetAttribute("wcode2").ToString();
-					wCode3 = r.GetAttribute("wcode3").ToString();
-					wCode4 = r.GetAttribute("wcode4").ToString();
-					Day1.Text = r.GetAttribute("day1").ToString();
-					Day2.Text = r.GetAttribute("day2").ToString();
-					Day3.Text = r.GetAttribute("day3").ToString();
-					Day4.Text = r.GetAttribute("day4").ToString();
-					Updated.Text = r.GetAttribute("updated").ToString();
-					sunset = r.GetAttribute("sunset").ToString();
-					sunrise = r.GetAttribute("sunrise").ToString();
-					string lTimer = r.GetAttribute("time").ToString();
-					lTime = DateTime.Parse(lTimer);
-					lSunset = DateTime.Parse(sunset);
-					lSunrise = DateTime.Parse(sunrise);
+					// Only an element named "cache" carries data. If several appear, the last one read
+					// wins.
+					if(r.Name == "cache")
+					{
+						City.Text = r.GetAttribute("city").ToString();
+						TempNow.Text = r.GetAttribute("tempnow").ToString();
+						wCode = r.GetAttribute("wcode").ToString();
+						High0.Text = r.GetAttribute("h0").ToString();
+						High1.Text = r.GetAttribute("h1").ToString();
+						High2.Text = r.GetAttribute("h2").ToString();
+						High3.Text = r.GetAttribute("h3").ToString();
+						High4.Text = r.GetAttribute("h4").ToString();
+						Low0.Text = r.GetAttribute("l0").ToString();
+						Low1.Text = r.GetAttribute("l1").ToString();
+						Low2.Text = r.GetAttribute("l2").ToString();
+						Low3.Text = r.GetAttribute("l3").ToString();
+						Low4.Text = r.GetAttribute("l4").ToString();
+						wCode1 = r.GetAttribute("wcode1").ToString();
+						wCode2 = r.GetAttribute("wcode2").ToString();
+						wCode3 = r.GetAttribute("wcode3").ToString();
+						wCode4 = r.GetAttribute("wcode4").ToString();
+						Day1.Text = r.GetAttribute("day1").ToString();
+						Day2.Text = r.GetAttribute("day2").ToString();
+						Day3.Text = r.GetAttribute("day3").ToString();
+						Day4.Text = r.GetAttribute("day4").ToString();
+						Updated.Text = r.GetAttribute("updated").ToString();
+						sunset = r.GetAttribute("sunset").ToString();
+						sunrise = r.GetAttribute("sunrise").ToString();
+						string lTimer = r.GetAttribute("time").ToString();
+						lTime = DateTime.Parse(lTimer);
+						lSunset = DateTime.Parse(sunset);
+						lSunrise = DateTime.Parse(sunrise);
+					}
 				}
 			}
-			r.Close();
+			finally
+			{
+				r.Close();
+			}
 		}
 
 		private void WriteCache()
@@ -560,8 +585,9 @@ namespace iWeather
 		private void LadePNG()
 		{
 			string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			// A new back buffer matching the client area is made on every load, replacing the
-			// previous one.
+			// A new back buffer matching the client area is made on every load. The previous one
+			// is released.
+			if (backBuffer != null) backBuffer.Dispose();
 			backBuffer = new Bitmap(this.ClientSize.Width, this.ClientSize.Height , System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			IImagingFactory fact = new ImagingFactory();
 			fact.CreateImageFromFile(path + "/gfx/yahoo.png", out yahooPic);

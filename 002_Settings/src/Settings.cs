@@ -108,6 +108,8 @@ namespace Settings
       catch (Exception)
       {
       City.Text = "ERROR! Try again!";
+      // LocID holds only an ID that was found, so Done never saves a failed lookup.
+      LocID = null;
       }
      }
 
@@ -124,10 +126,11 @@ namespace Settings
        Rectangle targetBounds = label.Bounds;
        targetBounds.X -= target.Location.X;
        targetBounds.Y -= target.Location.Y;
+       SolidBrush TextBrush = new SolidBrush(label.ForeColor);
        if (label.TextAlign == ContentAlignment.TopLeft)
        {
 	grx.DrawString(label.Text, label.Font, 
-	   new SolidBrush(label.ForeColor), targetBounds);
+	   TextBrush, targetBounds);
        }
        else if (label.TextAlign == ContentAlignment.TopCenter) 
        {
@@ -138,7 +141,7 @@ namespace Settings
         Rectangle CenteredRect = new Rectangle(LeftX, targetBounds.Top,
 	   (int)Dimensions.Width, (int)Dimensions.Height);
 	grx.DrawString(label.Text, label.Font, 
-	   new SolidBrush(label.ForeColor), CenteredRect);
+	   TextBrush, CenteredRect);
        }
        else if (label.TextAlign == ContentAlignment.TopRight)
        {
@@ -147,8 +150,9 @@ namespace Settings
 	Rectangle CenteredRect = new Rectangle(LeftX, targetBounds.Top,
 	   (int)Dimensions.Width, (int)Dimensions.Height);
 	grx.DrawString(label.Text, label.Font, 
-	   new SolidBrush(label.ForeColor), CenteredRect);
+	   TextBrush, CenteredRect);
        }
+       TextBrush.Dispose();
       }
 
       private void BGImage_Paint(object sender, PaintEventArgs e)
@@ -212,6 +216,8 @@ namespace Settings
        { 
 	 Charging = HKCU.GetValue("ACPowerOn", "0").ToString();
 	 // Only "1" and "0" are handled. Any other value leaves the battery images as they were.
+	 Image OldBattery = Battery.Image;
+	 Image OldInside = BattIns.Image;
 	 if (Charging == "1")
 	 {
 	  Battery.Image = new Bitmap(FPath + "/gfx/batteryCharge.png");
@@ -225,6 +231,9 @@ namespace Settings
 	  BattIns.Visible = true;
 	  GetBatteryFuel();
 	 }
+	 // The images replaced on this tick are released.
+	 if (OldBattery != null && OldBattery != Battery.Image) OldBattery.Dispose();
+	 if (OldInside != null && OldInside != BattIns.Image) OldInside.Dispose();
 	 HKCU.Close();
        }
       }
@@ -260,12 +269,14 @@ namespace Settings
         Signal3 = Int32.Parse(Signal);
 	// Ranges are 0, 1-20, 21-40, 41-60, 61-80 and above 80. A negative reading matches none and
 	// keeps the previous image.
+	Image OldSignal = this.Signal.Image;
 	if (Signal3 == 0) this.Signal.Image = new Bitmap(FPath + "/gfx/signal0.png");
 	if (Signal3 > 0 && Signal3 < 21) this.Signal.Image = new Bitmap(FPath + "/gfx/signal1.png");
 	if (Signal3 > 20 && Signal3 < 41) this.Signal.Image = new Bitmap(FPath + "/gfx/signal2.png");
 	if (Signal3 > 40 && Signal3 < 61) this.Signal.Image = new Bitmap(FPath + "/gfx/signal3.png");
 	if (Signal3 > 60 && Signal3 < 81) this.Signal.Image = new Bitmap(FPath + "/gfx/signal4.png");
 	if (Signal3 > 80) this.Signal.Image = new Bitmap(FPath + "/gfx/signal5.png");
+	if (OldSignal != null && OldSignal != this.Signal.Image) OldSignal.Dispose();
 	this.Signal.Refresh();
       }
     }
@@ -327,9 +338,9 @@ namespace Settings
       {
 	string FPath = (Assembly.GetExecutingAssembly().Location);
         FPath = Path.GetDirectoryName(FPath);
-	// With an empty box the stored settings and cache are left untouched and the main app is just
-	// reopened.
-	if (textBox1.Text == "")
+	// With an empty box, or a text that is not the ID last found by a lookup, the stored settings
+	// and cache are left untouched and the main app is just reopened.
+	if (textBox1.Text != LocID)
 	{
 	  OpeniWeather();
 	  tmrMin.Enabled = false;
