@@ -80,7 +80,7 @@ namespace iWeather
 			{
 				ReadCache();
 			}
-			catch (System.Exception System)
+			catch (System.Exception)
 			{
 				GetWetter();
 			}
@@ -228,7 +228,6 @@ namespace iWeather
 			// lets the text sit over the artwork. Only top-left, top-center and top-right
 			// alignment produce any text.
 			label.Visible = false;
-			System.Drawing.Point offset = target.Location;
 			System.Drawing.Rectangle bounds = label.Bounds;
 			// The label bounds are moved into the target's coordinate space, since grx draws
 			// relative to the PictureBox.
@@ -282,15 +281,15 @@ namespace iWeather
 			doc.Load("http://weather.yahooapis.com/forecastrss?p=" + LocID + "&u=" + Unit + "&d");
 			XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
 			ns.AddNamespace("yweather", "http://xml.weather.yahoo.com/ns/rss/1.0"); // setting attribute from another XML-NameSpace
-			XmlNode node = doc.SelectSingleNode("//rss/channel/yweather:location", ns);
-			City.Text = node.Attributes["city"].InnerText;
-			XmlNode node2 = doc.SelectSingleNode("//rss/channel/yweather:astronomy", ns);
-			sunrise = node2.Attributes["sunrise"].InnerText;
-			sunset = node2.Attributes["sunset"].InnerText;
-			XmlNode node3 = doc.SelectSingleNode("//rss/channel/item/yweather:condition", ns);
-			wCode = node3.Attributes["code"].InnerText;
-			TempNow.Text = node3.Attributes["temp"].InnerText;
-			localeDate = node3.Attributes["date"].InnerText;
+			XmlNode location = doc.SelectSingleNode("//rss/channel/yweather:location", ns);
+			City.Text = location.Attributes["city"].InnerText;
+			XmlNode astronomy = doc.SelectSingleNode("//rss/channel/yweather:astronomy", ns);
+			sunrise = astronomy.Attributes["sunrise"].InnerText;
+			sunset = astronomy.Attributes["sunset"].InnerText;
+			XmlNode condition = doc.SelectSingleNode("//rss/channel/item/yweather:condition", ns);
+			wCode = condition.Attributes["code"].InnerText;
+			TempNow.Text = condition.Attributes["temp"].InnerText;
+			localeDate = condition.Attributes["date"].InnerText;
 			XmlNodeList nodeList = doc.SelectNodes("//rss/channel/item/yweather:forecast", ns);
 			// Five slots are used. Index 0 is today, shown with "H: " and "L: " prefixes. Indexes
 			// 1 to 4 are the next four days.
@@ -299,12 +298,12 @@ namespace iWeather
 			string[] forecast_high = new string[5];
 			string[] forecast_code = new string[5];
 			int i = 0;
-			foreach(XmlNode nodes in nodeList)
+			foreach(XmlNode forecastNode in nodeList)
 			{
-				forecast_day[i] = nodes.Attributes["day"].InnerText;
-				forecast_low[i] = nodes.Attributes["low"].InnerText;
-				forecast_high[i] = nodes.Attributes["high"].InnerText;
-				forecast_code[i] = nodes.Attributes["code"].InnerText;
+				forecast_day[i] = forecastNode.Attributes["day"].InnerText;
+				forecast_low[i] = forecastNode.Attributes["low"].InnerText;
+				forecast_high[i] = forecastNode.Attributes["high"].InnerText;
+				forecast_code[i] = forecastNode.Attributes["code"].InnerText;
 				i++;
 			}
 			// The first 17 characters and the last 4 are cut off the feed's condition date, and
@@ -332,9 +331,7 @@ namespace iWeather
 			wCode2 = forecast_code[2];
 			wCode3 = forecast_code[3];
 			wCode4 = forecast_code[4];
-			DateTime Now;
-			Now = DateTime.Today;
-			Now = DateTime.Today.AddDays(1);
+			DateTime Now = DateTime.Today.AddDays(1);
 			// Weekday names come from the device date, not from the feed, and use the invariant
 			// culture so they are always English. Today plus 1 fills Day1, and so on up to Day4.
 			string Day = Now.ToString("dddd", CultureInfo.InvariantCulture);
@@ -352,25 +349,24 @@ namespace iWeather
 			Day = Now.ToString("dddd", CultureInfo.InvariantCulture);
 			Day = Day.ToUpper();
 			Day4.Text = Day;
-			DateTime Last;
-			Last = DateTime.Now;
+			DateTime Last = DateTime.Now;
 			Updated.Refresh();
 			string s = Last.ToString("dd.MM.yy HH:mm", CultureInfo.InvariantCulture);
-			Updated.Text = ("Updated " + s);
+			Updated.Text = "Updated " + s;
 		}
 
 		private void GetOpName()
 		{
 			Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine;
-			string OpName2 = null;
+			string operatorName = null;
 			rk = rk.OpenSubKey(@"SYSTEM\State\Phone");
 			if (rk != null)
 			{
 				// If the value is missing, "No Service" is shown. If the key itself is missing,
 				// the label keeps its previous text.
-				OpName2 = rk.GetValue("Current Operator Name", "No Service").ToString();
+				operatorName = rk.GetValue("Current Operator Name", "No Service").ToString();
 				rk.Close();
-				OpName.Text = OpName2;
+				OpName.Text = operatorName;
 			}
 		}
 
@@ -382,19 +378,19 @@ namespace iWeather
 			rk = rk.OpenSubKey(@"ControlPanel\Backlight");
 			if (rk != null)
 			{
-				string path1 = rk.GetValue("ACPowerOn", "0").ToString();
+				string charging = rk.GetValue("ACPowerOn", "0").ToString();
 				// A value of "1" means external power, so the charging icon is shown and the fill
 				// bar is hidden. A value of "0" shows the empty battery with a fill bar sized by
 				// GetBatteryFuel.
 				Image oldBattery = Battery.Image;
 				Image oldInside = BattIns.Image;
-				if (path1 == "1") 
+				if (charging == "1") 
 				{
 					Battery.Image = new Bitmap(path + "/gfx/batteryCharge.png");
 					BattIns.Visible = false;
 					Battery.Refresh();
 				}
-				if (path1 == "0")
+				if (charging == "0")
 				{
 					Battery.Image = new Bitmap(path + "/gfx/batteryBG.png");
 					BattIns.Image = new Bitmap(path + "/gfx/batteryInside.png");
@@ -414,11 +410,11 @@ namespace iWeather
 			rk = rk.OpenSubKey(@"System\State\Battery");
 			if (rk != null)
 			{
-				string Bat1 = rk.GetValue("Main", "5308416").ToString();
-				int Bat2 = Int32.Parse(Bat1);
+				string batteryFuel = rk.GetValue("Main", "5308416").ToString();
+				int fuel = Int32.Parse(batteryFuel);
 				// This scales the raw charge value to a fill width of 0 to 15 pixels. For example,
 				// 2654208 * 15 / 5308416 gives 7. The default 5308416 gives the full 15.
-				BattIns.Width = ((Bat2 * 15) / 5308416);
+				BattIns.Width = (fuel * 15) / 5308416;
 				BattIns.Refresh();
 			}
 			if (rk != null) rk.Close();
@@ -431,17 +427,17 @@ namespace iWeather
 			rk = rk.OpenSubKey(@"SYSTEM\State\Phone");
 			if (rk != null)
 			{
-				string Value2 = rk.GetValue("Signal Strength", "0").ToString();
+				string strengthText = rk.GetValue("Signal Strength", "0").ToString();
 				rk.Close();
-				int Value = Int32.Parse(Value2);
+				int strength = Int32.Parse(strengthText);
 				// Signal strength maps to six icons: 0, 1–20, 21–40, 41–60, 61–80, and above 80.
 				Image oldSignal = Signal.Image;
-				if (Value == 0) Signal.Image = new Bitmap(path + "/gfx/signal0.png");
-				if (Value > 0 && Value < 21) Signal.Image = new Bitmap(path + "/gfx/signal1.png");
-				if (Value > 20 && Value < 41) Signal.Image = new Bitmap(path + "/gfx/signal2.png");
-				if (Value > 40 && Value < 61) Signal.Image = new Bitmap(path + "/gfx/signal3.png");
-				if (Value > 60 && Value < 81) Signal.Image = new Bitmap(path + "/gfx/signal4.png");
-				if (Value > 80) Signal.Image = new Bitmap(path + "/gfx/signal5.png");
+				if (strength == 0) Signal.Image = new Bitmap(path + "/gfx/signal0.png");
+				if (strength > 0 && strength < 21) Signal.Image = new Bitmap(path + "/gfx/signal1.png");
+				if (strength > 20 && strength < 41) Signal.Image = new Bitmap(path + "/gfx/signal2.png");
+				if (strength > 40 && strength < 61) Signal.Image = new Bitmap(path + "/gfx/signal3.png");
+				if (strength > 60 && strength < 81) Signal.Image = new Bitmap(path + "/gfx/signal4.png");
+				if (strength > 80) Signal.Image = new Bitmap(path + "/gfx/signal5.png");
 				if (oldSignal != null && oldSignal != Signal.Image) oldSignal.Dispose();
 				Signal.Refresh();
 			}
@@ -449,9 +445,7 @@ namespace iWeather
 
 		private void GetTime()
 		{
-			DateTime Now;
-			Now = new DateTime();
-			Now = DateTime.Now;
+			DateTime Now = DateTime.Now;
 			string s = Now.ToString("HH:mm", CultureInfo.InvariantCulture);
 			Zeit.Text = s;
 		}
@@ -527,8 +521,8 @@ namespace iWeather
 						Updated.Text = r.GetAttribute("updated").ToString();
 						sunset = r.GetAttribute("sunset").ToString();
 						sunrise = r.GetAttribute("sunrise").ToString();
-						string lTimer = r.GetAttribute("time").ToString();
-						lTime = DateTime.Parse(lTimer);
+						string time = r.GetAttribute("time").ToString();
+						lTime = DateTime.Parse(time);
 						lSunset = DateTime.Parse(sunset);
 						lSunrise = DateTime.Parse(sunrise);
 					}
@@ -592,12 +586,12 @@ namespace iWeather
 			IImagingFactory fact = new ImagingFactory();
 			fact.CreateImageFromFile(path + "/gfx/yahoo.png", out yahooPic);
 			fact.CreateImageFromFile(path + "/gfx/info.png", out infoPic);
-			int Day1 = DateTime.Compare(lTime, lSunrise);
-			int Day2 = DateTime.Compare(lTime, lSunset);
+			int sunriseCompare = DateTime.Compare(lTime, lSunrise);
+			int sunsetCompare = DateTime.Compare(lTime, lSunset);
 			
 			// It counts as night when the feed time is at or before sunrise, or at or after
 			// sunset. Only the span strictly between the two gets the day artwork.
-			if (Day1 <= 0 || Day2 >= 0)
+			if (sunriseCompare <= 0 || sunsetCompare >= 0)
 			{
 				// The icon file name is the weather code plus "n" for night or "d" for day. Small
 				// forecast icons use the code plus "s".
