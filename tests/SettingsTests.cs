@@ -14,7 +14,7 @@ namespace Tests
     {
       global::Settings.Settings form = new global::Settings.Settings();
       ((TextBox)Get(form, "textBox1")).Text = "GMXX";
-      Call(form, "pictureBox1_Click", null, EventArgs.Empty);
+      Call(form, "Clear_Click", null, EventArgs.Empty);
       Assert.Equal("", Text(form, "textBox1"));
     }
 

@@ -122,7 +122,6 @@ namespace Settings
       private void DrawLabel(Label label, PictureBox target, Graphics grx)
       {
        label.Visible = false;
-       Point ImgVec = target.Location;
        Rectangle targetBounds = label.Bounds;
        targetBounds.X -= target.Location.X;
        targetBounds.Y -= target.Location.Y;
@@ -147,10 +146,10 @@ namespace Settings
        {
 	SizeF Dimensions = grx.MeasureString(label.Text, label.Font);
 	int LeftX = targetBounds.Right - (int)Dimensions.Width; 
-	Rectangle CenteredRect = new Rectangle(LeftX, targetBounds.Top,
+	Rectangle RightRect = new Rectangle(LeftX, targetBounds.Top,
 	   (int)Dimensions.Width, (int)Dimensions.Height);
 	grx.DrawString(label.Text, label.Font, 
-	   TextBrush, CenteredRect);
+	   TextBrush, RightRect);
        }
        TextBrush.Dispose();
       }
@@ -162,7 +161,7 @@ namespace Settings
       }
       #endregion
 
-     private void pictureBox1_Click(object sender, EventArgs e)
+     private void Clear_Click(object sender, EventArgs e)
      {
       textBox1.Text = "";     //clear textbox1
      }
@@ -258,7 +257,7 @@ namespace Settings
     {
       RegistryKey HKLM = Registry.LocalMachine;
       string Signal;
-      int Signal3;
+      int Strength;
       string FPath = (Assembly.GetExecutingAssembly().Location);
       FPath = Path.GetDirectoryName(FPath);
       HKLM = HKLM.OpenSubKey("SYSTEM\\State\\Phone");
@@ -266,16 +265,16 @@ namespace Settings
       { 
 	Signal = HKLM.GetValue("Signal Strength", "0").ToString();
         HKLM.Close();
-        Signal3 = Int32.Parse(Signal);
+        Strength = Int32.Parse(Signal);
 	// Ranges are 0, 1-20, 21-40, 41-60, 61-80 and above 80. A negative reading matches none and
 	// keeps the previous image.
 	Image OldSignal = this.Signal.Image;
-	if (Signal3 == 0) this.Signal.Image = new Bitmap(FPath + "/gfx/signal0.png");
-	if (Signal3 > 0 && Signal3 < 21) this.Signal.Image = new Bitmap(FPath + "/gfx/signal1.png");
-	if (Signal3 > 20 && Signal3 < 41) this.Signal.Image = new Bitmap(FPath + "/gfx/signal2.png");
-	if (Signal3 > 40 && Signal3 < 61) this.Signal.Image = new Bitmap(FPath + "/gfx/signal3.png");
-	if (Signal3 > 60 && Signal3 < 81) this.Signal.Image = new Bitmap(FPath + "/gfx/signal4.png");
-	if (Signal3 > 80) this.Signal.Image = new Bitmap(FPath + "/gfx/signal5.png");
+	if (Strength == 0) this.Signal.Image = new Bitmap(FPath + "/gfx/signal0.png");
+	if (Strength > 0 && Strength < 21) this.Signal.Image = new Bitmap(FPath + "/gfx/signal1.png");
+	if (Strength > 20 && Strength < 41) this.Signal.Image = new Bitmap(FPath + "/gfx/signal2.png");
+	if (Strength > 40 && Strength < 61) this.Signal.Image = new Bitmap(FPath + "/gfx/signal3.png");
+	if (Strength > 60 && Strength < 81) this.Signal.Image = new Bitmap(FPath + "/gfx/signal4.png");
+	if (Strength > 80) this.Signal.Image = new Bitmap(FPath + "/gfx/signal5.png");
 	if (OldSignal != null && OldSignal != this.Signal.Image) OldSignal.Dispose();
 	this.Signal.Refresh();
       }
@@ -283,8 +282,7 @@ namespace Settings
 
     private void GetTime()
      {
-     DateTime date = new DateTime();
-     date = DateTime.Now;
+     DateTime date = DateTime.Now;
      // The invariant culture keeps a 24-hour "HH:mm" display regardless of device locale.
      String time = date.ToString("HH:mm", CultureInfo.InvariantCulture);
      Zeit.Text = time;
@@ -444,7 +442,7 @@ namespace Settings
     this.Clear.Location = new System.Drawing.Point(213, 90);
     this.Clear.Name = "Clear";
     this.Clear.Size = new System.Drawing.Size(15, 15);
-    this.Clear.Click += new System.EventHandler(this.pictureBox1_Click);
+    this.Clear.Click += new System.EventHandler(this.Clear_Click);
     // 
     // Zeit
     // 
